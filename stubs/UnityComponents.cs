@@ -1,0 +1,232 @@
+// Stand-in for Unity's engine components and assets: Camera, audio, Animator, particles, renderers, materials, textures, curves, Canvas, Resources.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Rendering {
+    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+}
+
+namespace UnityEngine {
+    public class Camera : Behaviour {
+        public float fieldOfView = 60f;
+
+        // The first enabled camera on an active GameObject tagged "MainCamera".
+        public static Camera main {
+            get {
+                foreach (Camera c in FindObjectsOfType<Camera>())
+                    if (c.enabled && c.gameObject.activeInHierarchy && c.CompareTag("MainCamera")) return c;
+                return null;
+            }
+        }
+    }
+
+    public class AudioListener : Behaviour { }
+
+    public class AudioSource : Behaviour {
+        bool playing;
+        float _volume = 1f, _pitch = 1f;
+        public float volume { get => _volume; set => _volume = Mathf.Clamp01(value); }
+        public float pitch { get => _pitch; set => _pitch = Mathf.Clamp(value, -3f, 3f); }
+        public bool isPlaying => playing && isActiveAndEnabled;
+
+        public void Play() {
+            if (!isActiveAndEnabled) { Debug.LogWarning("Can not play a disabled audio source"); return; }
+            playing = true;
+        }
+        public void Stop() { playing = false; }
+    }
+
+    public class Animator : Behaviour {
+        readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
+        public void SetBool(string name, bool value) { bools[name] = value; }
+        public bool GetBool(string name) => bools.TryGetValue(name, out bool v) && v;
+    }
+
+    public class ParticleSystem : Component {
+        bool playing;
+        public bool isPlaying => playing;
+        public void Play() { playing = true; }
+        public void Stop() { playing = false; }
+    }
+
+    public class Canvas : Behaviour { }
+
+    public class Renderer : Component {
+        Material shared;
+        bool ownsInstance;
+        public bool enabled = true;
+
+        public Material sharedMaterial {
+            get => shared;
+            set { shared = value; ownsInstance = false; }
+        }
+
+        // The renderer's own instance: cloned from the shared material the first time it is asked for.
+        public Material material {
+            get {
+                if (!ownsInstance || shared == null) {
+                    if (shared == null) shared = new Material();
+                    else shared = new Material(shared) { name = shared.name + " (Instance)" };
+                    ownsInstance = true;
+                }
+                return shared;
+            }
+            set { shared = value; ownsInstance = false; }
+        }
+    }
+
+    public class MeshRenderer : Renderer { }
+    public class SkinnedMeshRenderer : Renderer { }
+
+    public class LineRenderer : Renderer {
+        Vector3[] positions = new Vector3[0];
+        public float startWidth = 1f, endWidth = 1f;
+        public bool receiveShadows = true;
+        public Rendering.ShadowCastingMode shadowCastingMode = Rendering.ShadowCastingMode.On;
+        public bool allowOcclusionWhenDynamic = true;
+
+        public int positionCount {
+            get => positions.Length;
+            set { int n = Math.Max(0, value); Array.Resize(ref positions, n); }
+        }
+        public void SetPosition(int index, Vector3 position) {
+            if (index < 0 || index >= positions.Length) { Debug.LogError("LineRenderer.SetPosition index out of bounds!"); return; }
+            positions[index] = position;
+        }
+        public Vector3 GetPosition(int index) {
+            if (index < 0 || index >= positions.Length) { Debug.LogError("LineRenderer.GetPosition index out of bounds!"); return Vector3.zero; }
+            return positions[index];
+        }
+    }
+
+    public class Material : Object {
+        public Color color = Color.white;
+        public Texture mainTexture;
+
+        public Material() { }
+        public Material(string name) { this.name = name; }
+        public Material(Material source) {
+            name = source.name;
+            color = source.color;
+            mainTexture = source.mainTexture;
+        }
+    }
+
+    public enum TextureFormat { RGBA32 = 4 }
+
+    public class Texture : Object {
+        public int width { get; protected set; }
+        public int height { get; protected set; }
+    }
+
+    public class Texture2D : Texture {
+        readonly byte[] data;   // RGBA32, row 0 at the bottom
+        public TextureFormat format { get; }
+        public int mipmapCount { get; }
+
+        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true, false) { }
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height, textureFormat, mipChain, false) { }
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear) {
+            this.width = width;
+            this.height = height;
+            format = textureFormat;
+            mipmapCount = mipChain ? 1 + (int)Math.Floor(Math.Log2(Math.Max(1, Math.Max(width, height)))) : 1;
+            data = new byte[width * height * 4];
+        }
+
+        public void LoadRawTextureData(byte[] raw) {
+            if (raw.Length < data.Length)
+                throw new ArgumentException("LoadRawTextureData: not enough data provided (will result in overread).");
+            Array.Copy(raw, data, data.Length);
+        }
+
+        public Color GetPixel(int x, int y) {
+            x = ((x % width) + width) % width;      // default wrap mode: repeat
+            y = ((y % height) + height) % height;
+            return ReadPixel((y * width + x) * 4);
+        }
+
+        public Color[] GetPixels() {
+            var pixels = new Color[width * height];
+            for (int i = 0; i < pixels.Length; i++) pixels[i] = ReadPixel(i * 4);
+            return pixels;
+        }
+
+        public void SetPixels(Color[] colors) {
+            if (colors == null || colors.Length != width * height)
+                throw new ArgumentException("SetPixels called with invalid number of pixels in the array");
+            for (int i = 0; i < colors.Length; i++) {
+                data[i * 4] = ToByte(colors[i].r);
+                data[i * 4 + 1] = ToByte(colors[i].g);
+                data[i * 4 + 2] = ToByte(colors[i].b);
+                data[i * 4 + 3] = ToByte(colors[i].a);
+            }
+        }
+
+        public void Apply() { }   // the GPU upload; the pixels already live here
+
+        Color ReadPixel(int o) => new Color(data[o] / 255f, data[o + 1] / 255f, data[o + 2] / 255f, data[o + 3] / 255f);
+        static byte ToByte(float f) => (byte)Math.Round(Mathf.Clamp01(f) * 255f);
+    }
+
+    public struct Keyframe {
+        public float time, value, inTangent, outTangent;
+        public Keyframe(float time, float value) : this(time, value, 0f, 0f) { }
+        public Keyframe(float time, float value, float inTangent, float outTangent) {
+            this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent;
+        }
+    }
+
+    public class AnimationCurve {
+        Keyframe[] _keys;
+
+        public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
+
+        public Keyframe[] keys {
+            get => (Keyframe[])_keys.Clone();
+            set {
+                _keys = value == null ? new Keyframe[0] : (Keyframe[])value.Clone();
+                Array.Sort(_keys, (a, b) => a.time.CompareTo(b.time));
+            }
+        }
+        public int length => _keys.Length;
+
+        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd) {
+            if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
+            float slope = (valueEnd - valueStart) / (timeEnd - timeStart);
+            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, slope), new Keyframe(timeEnd, valueEnd, slope, 0f));
+        }
+
+        public static AnimationCurve Constant(float timeStart, float timeEnd, float value) =>
+            new AnimationCurve(new Keyframe(timeStart, value), new Keyframe(timeEnd, value));
+
+        // Hermite segments from the keys' tangents, as Unity evaluates them; clamped before the first and after the last key.
+        public float Evaluate(float time) {
+            if (_keys.Length == 0) return 0f;
+            if (time <= _keys[0].time) return _keys[0].value;
+            Keyframe last = _keys[_keys.Length - 1];
+            if (time >= last.time) return last.value;
+            int i = 1;
+            while (_keys[i].time < time) i++;
+            Keyframe k0 = _keys[i - 1], k1 = _keys[i];
+            float dt = k1.time - k0.time;
+            if (dt <= 0f) return k1.value;
+            if (float.IsInfinity(k0.outTangent) || float.IsInfinity(k1.inTangent)) return k0.value;
+            float s = (time - k0.time) / dt, s2 = s * s, s3 = s2 * s;
+            return (2f * s3 - 3f * s2 + 1f) * k0.value + (s3 - 2f * s2 + s) * dt * k0.outTangent
+                 + (-2f * s3 + 3f * s2) * k1.value + (s3 - s2) * dt * k1.inTangent;
+        }
+    }
+
+    public static class Resources {
+        static readonly Dictionary<string, Object> assets = new Dictionary<string, Object>();
+
+        static Resources() { Engine.reset += () => assets.Clear(); }
+
+        // Not Unity API: the start registers the assets the project keeps under Resources/.
+        public static void Add(string name, Object asset) { assets[name] = asset; }
+
+        public static T Load<T>(string path) where T : Object =>
+            assets.TryGetValue(path, out Object asset) ? asset as T : null;
+    }
+}
