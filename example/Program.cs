@@ -69,7 +69,7 @@ public static class Example
         var join = Make<Button>("JoinButton", multiplayerUI.transform);
         var host = Make<Button>("HostButton", multiplayerUI.transform);
         var lobbies = Make<Button>("LobbiesButton", multiplayerUI.transform);
-        var loading = Make<TextMeshProUGUI>("Loading", multiplayerUI.transform);
+        var loading = Make<TextMeshProUGUI>("Loading", null);
         loading.text = "Loading...";
         loading.enabled = false;
 
@@ -80,7 +80,7 @@ public static class Example
         lobbyMenu.SetActive(false);
         var entry = Make<LobbyDataEntry>("LobbyEntry", prefabs);
         entry.LobbyNameText = entry.gameObject.AddComponent<TextMeshProUGUI>();
-        entry.gameObject.AddComponent<Button>().onClick.AddListener(entry.JoinLobby);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(entry.gameObject.AddComponent<Button>().onClick, entry.JoinLobby);
         var list = Make<LobbiesListManager>("LobbiesListManager", null);
         list.lobbiesMenu = lobbyMenu;
         list.backButton = lobbyBack;

@@ -63,7 +63,7 @@ public class swingGrapple : NetworkBehaviour
         joint.autoConfigureConnectedAnchor = false;
         joint.connectedAnchor = grapplePoint;
 
-        // The rope may stretch to 80% of the distance at the moment of firing and shorten to 25%.
+        // The rope holds the player between 25% and 80% of the distance at firing, so it pulls in at once.
         float distance = Vector3.Distance(player.position, grapplePoint);
         joint.maxDistance = distance * 0.8f;
         joint.minDistance = distance * 0.25f;

@@ -8,16 +8,14 @@ using UnityEngine;
 using Steamworks;
 
 namespace Steamworks {
-    public struct CSteamID : IEquatable<CSteamID> {
+    public struct CSteamID {
         public static readonly CSteamID Nil = new CSteamID();
         public ulong m_SteamID;
         public CSteamID(ulong id) { m_SteamID = id; }
         public static explicit operator CSteamID(ulong id) => new CSteamID(id);
-        public static explicit operator ulong(CSteamID id) => id.m_SteamID;
         public static bool operator ==(CSteamID a, CSteamID b) => a.m_SteamID == b.m_SteamID;
         public static bool operator !=(CSteamID a, CSteamID b) => a.m_SteamID != b.m_SteamID;
-        public bool Equals(CSteamID other) => m_SteamID == other.m_SteamID;
-        public override bool Equals(object obj) => obj is CSteamID other && Equals(other);
+        public override bool Equals(object obj) => obj is CSteamID other && other.m_SteamID == m_SteamID;
         public override int GetHashCode() => m_SteamID.GetHashCode();
         public override string ToString() => m_SteamID.ToString();
     }
@@ -25,12 +23,11 @@ namespace Steamworks {
     public struct SteamAPICall_t {
         public ulong m_SteamAPICall;
         public SteamAPICall_t(ulong call) { m_SteamAPICall = call; }
-        public override string ToString() => m_SteamAPICall.ToString();
     }
 
     public enum ELobbyType { k_ELobbyTypePrivate = 0, k_ELobbyTypeFriendsOnly = 1, k_ELobbyTypePublic = 2, k_ELobbyTypeInvisible = 3 }
 
-    public enum EResult { k_EResultNone = 0, k_EResultOK = 1, k_EResultFail = 2, k_EResultNoConnection = 3, k_EResultAccessDenied = 15 }
+    public enum EResult { k_EResultNone = 0, k_EResultOK = 1, k_EResultFail = 2, k_EResultNoConnection = 3 }
 
     public struct LobbyCreated_t { public EResult m_eResult; public ulong m_ulSteamIDLobby; }
     public struct LobbyEnter_t { public ulong m_ulSteamIDLobby; public uint m_rgfChatPermissions; public bool m_bLocked; public uint m_EChatRoomEnterResponse; }

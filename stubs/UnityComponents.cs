@@ -53,25 +53,18 @@ namespace UnityEngine {
 
     public class Renderer : Component {
         Material shared;
-        bool ownsInstance;
         public bool enabled = true;
 
-        public Material sharedMaterial {
-            get => shared;
-            set { shared = value; ownsInstance = false; }
-        }
+        public Material sharedMaterial { get => shared; set => shared = value; }
 
-        // The renderer's own instance: cloned from the shared material the first time it is asked for.
+        // The renderer's own instance: the shared material is cloned the first time, unless it is already one this renderer made.
         public Material material {
             get {
-                if (!ownsInstance || shared == null) {
-                    if (shared == null) shared = new Material();
-                    else shared = new Material(shared) { name = shared.name + " (Instance)" };
-                    ownsInstance = true;
-                }
+                if (shared == null) shared = new Material { instanceOwner = this };
+                else if (shared.instanceOwner != this) shared = new Material(shared) { name = shared.name + " (Instance)", instanceOwner = this };
                 return shared;
             }
-            set { shared = value; ownsInstance = false; }
+            set => shared = value;
         }
     }
 
@@ -102,6 +95,7 @@ namespace UnityEngine {
     public class Material : Object {
         public Color color = Color.white;
         public Texture mainTexture;
+        internal Renderer instanceOwner;   // the renderer that made this material as its own instance
 
         public Material() { }
         public Material(string name) { this.name = name; }

@@ -1,25 +1,59 @@
-// Stand-in for Unity's UI package (Button, Slider), UnityEvents and SceneManager.
+// Stand-in for Unity's UI package (Button, Slider), UnityEvents (and the editor's UnityEventTools) and SceneManager.
+using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine.Events {
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
-    public class UnityEvent {
-        readonly List<UnityAction> listeners = new List<UnityAction>();
-        public void AddListener(UnityAction call) { listeners.Add(call); }
-        public void RemoveListener(UnityAction call) { listeners.Remove(call); }
-        public void RemoveAllListeners() { listeners.Clear(); }
-        public void Invoke() { foreach (UnityAction call in listeners.ToArray()) call(); }
+    // Persistent calls (the Inspector's, bound to an Object) go with the event when its component is instantiated,
+    // retargeted to the copies; runtime listeners (AddListener) stay with the original, as in Unity.
+    public abstract class UnityEventBase {
+        internal readonly List<Delegate> persistentCalls = new List<Delegate>();
+        internal readonly List<Delegate> calls = new List<Delegate>();
+
+        public void RemoveAllListeners() { calls.Clear(); }
+
+        internal Delegate[] Listeners() =>
+            persistentCalls.Where(d => !(d.Target is Object o) || o != null).Concat(calls).ToArray();
+
+        internal UnityEventBase CloneFor(IDictionary<Object, Object> map) {
+            var copy = (UnityEventBase)Activator.CreateInstance(GetType());
+            foreach (Delegate d in persistentCalls)
+                copy.persistentCalls.Add(d.Target is Object o && map.TryGetValue(o, out Object clone)
+                    ? Delegate.CreateDelegate(d.GetType(), clone, d.Method) : d);
+            return copy;
+        }
     }
 
-    public class UnityEvent<T0> {
-        readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
-        public void AddListener(UnityAction<T0> call) { listeners.Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { listeners.Remove(call); }
-        public void RemoveAllListeners() { listeners.Clear(); }
-        public void Invoke(T0 arg0) { foreach (UnityAction<T0> call in listeners.ToArray()) call(arg0); }
+    public class UnityEvent : UnityEventBase {
+        public void AddListener(UnityAction call) { calls.Add(call); }
+        public void RemoveListener(UnityAction call) { calls.Remove(call); }
+        public void Invoke() { foreach (UnityAction call in Listeners()) call(); }
+    }
+
+    public class UnityEvent<T0> : UnityEventBase {
+        public void AddListener(UnityAction<T0> call) { calls.Add(call); }
+        public void RemoveListener(UnityAction<T0> call) { calls.Remove(call); }
+        public void Invoke(T0 arg0) { foreach (UnityAction<T0> call in Listeners()) call(arg0); }
+    }
+}
+
+namespace UnityEditor.Events {
+    using UnityEngine.Events;
+
+    // What the Inspector does when a call is wired to an event; the start uses it for the scene and prefabs it builds.
+    public static class UnityEventTools {
+        public static void AddPersistentListener(UnityEvent unityEvent, UnityAction call) { Add(unityEvent, call); }
+        public static void AddPersistentListener<T0>(UnityEvent<T0> unityEvent, UnityAction<T0> call) { Add(unityEvent, call); }
+
+        static void Add(UnityEventBase unityEvent, Delegate call) {
+            if (!(call.Target is UnityEngine.Object))
+                throw new ArgumentException("Could not register callback " + call.Method.Name + ": persistent calls need a UnityEngine.Object target");
+            unityEvent.persistentCalls.Add(call);
+        }
     }
 }
 
@@ -72,7 +106,7 @@ namespace UnityEngine.SceneManagement {
 
         static SceneManager() {
             Engine.frameEnd += LoadPending;
-            Engine.reset += () => { pending.Clear(); active = new Scene { sceneName = "" }; };
+            Engine.reset += () => { pending.Clear(); sceneLoaded = null; active = new Scene { sceneName = "" }; };
         }
 
         public static Scene GetActiveScene() => active;
