@@ -353,11 +353,11 @@ public static class Example
         string line;
         while (!Application.isQuitting && (line = input.ReadLine()) != null)
         {
-            string[] words = line.Trim().Split(' ', 4, StringSplitOptions.RemoveEmptyEntries);
+            string[] words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
             if (words.Length == 0 || words[0].StartsWith("#")) continue;
             try
             {
-                Command(words, line.Trim());
+                Command(words);
             }
             catch (Exception e)
             {
@@ -368,7 +368,7 @@ public static class Example
 
     static float Number(string s) => float.Parse(s, CultureInfo.InvariantCulture);
 
-    public static void Command(string[] w, string line)
+    static void Command(string[] w)
     {
         switch (w[0])
         {
@@ -384,14 +384,15 @@ public static class Example
                 else Console.WriteLine(w[1] + " is not on screen");
                 break;
             case "type":
-                string text = line.Split(' ', 3).Length > 2 ? line.Split(' ', 3)[2] : "";
-                Find(w[1]).GetComponent<TMP_InputField>().text = text;
+                Find(w[1]).GetComponent<TMP_InputField>().text = string.Join(" ", w.Skip(2));
                 break;
             case "slide": Find(w[1]).GetComponent<Slider>().value = Number(w[2]); break;
             case "join": Console.WriteLine("joined: " + Join().name); break;
-            case "put": Find(w[1]).transform.position = new Vector3(Number(w[2]), Number(w[3]), Number(line.Split(' ')[5])); break;
+            case "put": Find(w[1]).transform.position = new Vector3(Number(w[2]), Number(w[3]), Number(w[4])); break;
             case "show":
-                var component = Find(w[1]).GetComponents<Component>().First(c => c.GetType().Name == w[2]);
+                var go = Find(w[1]);
+                object component = w[2] == "GameObject" ? go : go.GetComponents<Component>().FirstOrDefault(c => c.GetType().Name == w[2])
+                    ?? throw new ArgumentException("no component " + w[2]);
                 Console.WriteLine($"{w[1]} {w[2]} {w[3]} = {Member(component, w[3])}");
                 break;
             default: throw new ArgumentException("unknown command " + w[0]);
