@@ -301,7 +301,12 @@ public static class Example
         return go.AddComponent<T>();
     }
 
-    static Transform Bone(string name, Transform parent) => Make<Transform>(name, parent);
+    static Transform Bone(string name, Transform parent)
+    {
+        var bone = new GameObject(name).transform;
+        bone.SetParent(parent, false);
+        return bone;
+    }
 
     static GameObject Box(string name, Vector3 position, Vector3 size, int layer, string tag)
     {
