@@ -5,7 +5,6 @@ using System.Collections.Generic;
 namespace UnityEngine.Rendering.PostProcessing {
     public class ParameterOverride<T> {
         public T value;
-        public bool overrideState;
         public ParameterOverride() { }
         public ParameterOverride(T value) { this.value = value; }
         public static implicit operator T(ParameterOverride<T> prop) => prop.value;

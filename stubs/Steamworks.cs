@@ -20,7 +20,7 @@ namespace Steamworks {
         public override string ToString() => m_SteamID.ToString();
     }
 
-    public struct SteamAPICall_t { public ulong m_SteamAPICall; }
+    public struct SteamAPICall_t { }
     public enum ELobbyType { k_ELobbyTypePrivate, k_ELobbyTypeFriendsOnly, k_ELobbyTypePublic, k_ELobbyTypeInvisible }
     public enum EResult { k_EResultNone, k_EResultOK, k_EResultFail }
 

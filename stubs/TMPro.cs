@@ -1,6 +1,5 @@
 // Stand-in for TextMeshPro: text components and the input field keep the text the code sets.
 using UnityEngine;
-using UnityEngine.Events;
 
 namespace TMPro {
     public class TMP_Text : Behaviour {
@@ -12,18 +11,7 @@ namespace TMPro {
     public class TextMeshProUGUI : TMP_Text { }
 
     public class TMP_InputField : Behaviour {
-        public class OnChangeEvent : UnityEvent<string> { }
-        public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
-
         string _text = "";
-        public string text {
-            get => _text;
-            set {
-                string v = value ?? "";
-                if (v == _text) return;
-                _text = v;
-                onValueChanged.Invoke(v);
-            }
-        }
+        public string text { get => _text; set => _text = value ?? ""; }
     }
 }

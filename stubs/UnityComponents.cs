@@ -134,12 +134,6 @@ namespace UnityEngine {
             Array.Copy(raw, data, data.Length);
         }
 
-        public Color GetPixel(int x, int y) {
-            x = ((x % width) + width) % width;      // default wrap mode: repeat
-            y = ((y % height) + height) % height;
-            return ReadPixel((y * width + x) * 4);
-        }
-
         public Color[] GetPixels() {
             var pixels = new Color[width * height];
             for (int i = 0; i < pixels.Length; i++) pixels[i] = ReadPixel(i * 4);
@@ -164,51 +158,25 @@ namespace UnityEngine {
     }
 
     public struct Keyframe {
-        public float time, value, inTangent, outTangent;
-        public Keyframe(float time, float value) : this(time, value, 0f, 0f) { }
-        public Keyframe(float time, float value, float inTangent, float outTangent) {
-            this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent;
-        }
+        public float time, value;
+        public Keyframe(float time, float value) { this.time = time; this.value = value; }
     }
 
+    // Straight lines between the keys, clamped before the first and after the last.
     public class AnimationCurve {
-        Keyframe[] _keys;
+        readonly Keyframe[] keys;
 
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
 
-        public Keyframe[] keys {
-            get => (Keyframe[])_keys.Clone();
-            set {
-                _keys = value == null ? new Keyframe[0] : (Keyframe[])value.Clone();
-                Array.Sort(_keys, (a, b) => a.time.CompareTo(b.time));
-            }
-        }
-        public int length => _keys.Length;
+        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd) =>
+            new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
 
-        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd) {
-            if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
-            float slope = (valueEnd - valueStart) / (timeEnd - timeStart);
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, slope), new Keyframe(timeEnd, valueEnd, slope, 0f));
-        }
-
-        public static AnimationCurve Constant(float timeStart, float timeEnd, float value) =>
-            new AnimationCurve(new Keyframe(timeStart, value), new Keyframe(timeEnd, value));
-
-        // Hermite segments from the keys' tangents, as Unity evaluates them; clamped before the first and after the last key.
         public float Evaluate(float time) {
-            if (_keys.Length == 0) return 0f;
-            if (time <= _keys[0].time) return _keys[0].value;
-            Keyframe last = _keys[_keys.Length - 1];
-            if (time >= last.time) return last.value;
-            int i = 1;
-            while (_keys[i].time < time) i++;
-            Keyframe k0 = _keys[i - 1], k1 = _keys[i];
-            float dt = k1.time - k0.time;
-            if (dt <= 0f) return k1.value;
-            if (float.IsInfinity(k0.outTangent) || float.IsInfinity(k1.inTangent)) return k0.value;
-            float s = (time - k0.time) / dt, s2 = s * s, s3 = s2 * s;
-            return (2f * s3 - 3f * s2 + 1f) * k0.value + (s3 - 2f * s2 + s) * dt * k0.outTangent
-                 + (-2f * s3 + 3f * s2) * k1.value + (s3 - s2) * dt * k1.inTangent;
+            if (keys.Length == 0) return 0f;
+            if (time <= keys[0].time) return keys[0].value;
+            for (int i = 1; i < keys.Length; i++)
+                if (time <= keys[i].time) return Mathf.Lerp(keys[i - 1].value, keys[i].value, (time - keys[i - 1].time) / (keys[i].time - keys[i - 1].time));
+            return keys[keys.Length - 1].value;
         }
     }
 

@@ -38,16 +38,15 @@ namespace UnityEngine
 
     public class Collision
     {
-        internal Collision(Collider other, Vector3 relative)
+        internal Collision(Collider other)
         {
-            collider = other; rigidbody = other.attachedRigidbody; relativeVelocity = relative;
+            collider = other; rigidbody = other.attachedRigidbody;
             gameObject = rigidbody != null ? rigidbody.gameObject : other.gameObject;
         }
         public Collider collider { get; }
         public Rigidbody rigidbody { get; }
         public GameObject gameObject { get; }
         public Transform transform => gameObject != null ? gameObject.transform : null;
-        public Vector3 relativeVelocity { get; }
     }
 
     public abstract class Collider : Component
@@ -155,7 +154,7 @@ namespace UnityEngine
 
     public class Rigidbody : Component
     {
-        public Vector3 linearVelocity, angularVelocity;
+        public Vector3 linearVelocity;
         public bool isKinematic, useGravity = true, freezeRotation;
         public float linearDamping, angularDamping = 0.05f, mass = 1f;
 
@@ -181,21 +180,15 @@ namespace UnityEngine
 
     public class SpringJoint : Component
     {
-        public Rigidbody connectedBody;
         public bool autoConfigureConnectedAnchor = true;
         public Vector3 anchor, connectedAnchor;
         public float spring = 10f, damper = 0.2f, minDistance, maxDistance, massScale = 1f;
-        internal bool configured;
 
         // Pulls the body back toward the connected anchor outside [minDistance, maxDistance]; the rope holds, it doesn't push.
         internal void Pull(Rigidbody rb, float dt)
         {
             Vector3 a = transform.TransformPoint(anchor);
-            if (autoConfigureConnectedAnchor && !configured)
-                connectedAnchor = connectedBody != null ? connectedBody.transform.InverseTransformPoint(a) : a;
-            configured = true;
-            Vector3 target = connectedBody != null ? connectedBody.transform.TransformPoint(connectedAnchor) : connectedAnchor;
-            Vector3 d = target - a;
+            Vector3 d = connectedAnchor - a;
             float dist = d.magnitude;
             if (dist < 1e-6f) return;
             Vector3 dir = d / dist, v = rb.linearVelocity;
@@ -261,7 +254,6 @@ namespace UnityEngine
             var owner = new Dictionary<Collider, Rigidbody>(ReferenceEqualityComparer.Instance);   // dynamic body of a collider
             var bodies = new List<Rigidbody>();
             var shapes = new Dictionary<Rigidbody, List<Collider>>(ReferenceEqualityComparer.Instance);
-            var before = new Dictionary<Rigidbody, Vector3>(ReferenceEqualityComparer.Instance);
             var index = new Dictionary<Rigidbody, int>(ReferenceEqualityComparer.Instance);
 
             foreach (Rigidbody rb in Object.FindObjectsOfType<Rigidbody>())
@@ -287,7 +279,6 @@ namespace UnityEngine
                 rb.acceleration = rb.velocityChange = Vector3.zero;
                 rb.linearVelocity = v;
                 foreach (SpringJoint joint in rb.GetComponents<SpringJoint>()) joint.Pull(rb, dt);
-                before[rb] = rb.linearVelocity;
                 rb.position += rb.linearVelocity * dt;
 
                 foreach (Collider ca in shapes[rb])
@@ -315,16 +306,11 @@ namespace UnityEngine
                         if (Separation(ca, cb, other, out _) <= Skin) now.Add((ca, cb));
                     }
 
-            Vector3 Velocity(Collider c) => owner.TryGetValue(c, out Rigidbody rb) ? before[rb] : Vector3.zero;
             var began = now.FindAll(p => IndexOf(contacts, p) < 0);
             var ended = contacts.FindAll(p => IndexOf(now, p) < 0 && Alive(p.a) && Alive(p.b));
             contacts.Clear(); contacts.AddRange(now);
-            foreach (var p in began) { Notify("OnCollisionEnter", p.a, p.b, Velocity(p.a), Velocity(p.b)); Notify("OnCollisionEnter", p.b, p.a, Velocity(p.b), Velocity(p.a)); }
-            foreach (var p in ended)
-            {
-                Vector3 va = CurrentVelocity(p.a), vb = CurrentVelocity(p.b);
-                Notify("OnCollisionExit", p.a, p.b, va, vb); Notify("OnCollisionExit", p.b, p.a, vb, va);
-            }
+            foreach (var p in began) { Notify("OnCollisionEnter", p.a, p.b); Notify("OnCollisionEnter", p.b, p.a); }
+            foreach (var p in ended) { Notify("OnCollisionExit", p.a, p.b); Notify("OnCollisionExit", p.b, p.a); }
         }
 
         // Separation of body collider a (as a sphere) from b: a sphere too when b moves with another dynamic body.
@@ -348,15 +334,13 @@ namespace UnityEngine
         static int IndexOf(List<(Collider a, Collider b)> list, (Collider a, Collider b) p) =>
             list.FindIndex(q => (ReferenceEquals(q.a, p.a) && ReferenceEquals(q.b, p.b)) || (ReferenceEquals(q.a, p.b) && ReferenceEquals(q.b, p.a)));
 
-        static Vector3 CurrentVelocity(Collider c) { Rigidbody rb = c.attachedRigidbody; return rb != null ? rb.linearVelocity : Vector3.zero; }
-
         static bool Alive(Collider c) => c != null && c.enabled && c.gameObject.activeInHierarchy;
 
         // The Collision handed to `self` describes `other`; the message goes to the collider's object and to its body's, if that differs.
-        static void Notify(string message, Collider self, Collider other, Vector3 vSelf, Vector3 vOther)
+        static void Notify(string message, Collider self, Collider other)
         {
             if (self == null || other == null) return;
-            var collision = new Collision(other, vOther - vSelf);
+            var collision = new Collision(other);
             Engine.Send(self.gameObject, message, collision);
             Rigidbody body = self.attachedRigidbody;
             if (body != null && body.gameObject != self.gameObject) Engine.Send(body.gameObject, message, collision);

@@ -5,7 +5,6 @@ using System.Linq;
 
 namespace UnityEngine.Events {
     public delegate void UnityAction();
-    public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
     // Persistent calls (the Inspector's, bound to an Object) go with the event when its component is instantiated,
@@ -14,7 +13,6 @@ namespace UnityEngine.Events {
         internal readonly List<Delegate> persistentCalls = new List<Delegate>();
         internal readonly List<Delegate> calls = new List<Delegate>();
 
-        public void RemoveAllListeners() { calls.Clear(); }
 
         internal Delegate[] Listeners() =>
             persistentCalls.Where(d => !(d.Target is Object o) || o != null).Concat(calls).ToArray();
@@ -30,14 +28,7 @@ namespace UnityEngine.Events {
 
     public class UnityEvent : UnityEventBase {
         public void AddListener(UnityAction call) { calls.Add(call); }
-        public void RemoveListener(UnityAction call) { calls.Remove(call); }
         public void Invoke() { foreach (UnityAction call in Listeners()) call(); }
-    }
-
-    public class UnityEvent<T0> : UnityEventBase {
-        public void AddListener(UnityAction<T0> call) { calls.Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { calls.Remove(call); }
-        public void Invoke(T0 arg0) { foreach (UnityAction<T0> call in Listeners()) call(arg0); }
     }
 }
 
@@ -47,7 +38,6 @@ namespace UnityEditor.Events {
     // What the Inspector does when a call is wired to an event; the start uses it for the scene and prefabs it builds.
     public static class UnityEventTools {
         public static void AddPersistentListener(UnityEvent unityEvent, UnityAction call) { Add(unityEvent, call); }
-        public static void AddPersistentListener<T0>(UnityEvent<T0> unityEvent, UnityAction<T0> call) { Add(unityEvent, call); }
 
         static void Add(UnityEventBase unityEvent, Delegate call) {
             if (!(call.Target is UnityEngine.Object))
@@ -68,21 +58,10 @@ namespace UnityEngine.UI {
     }
 
     public class Slider : Selectable {
-        public class SliderEvent : UnityEvent<float> { }
-        public SliderEvent onValueChanged { get; set; } = new SliderEvent();
-
         float _value, _min, _max = 1f;
-        public float minValue { get => _min; set { _min = value; Set(_value); } }
-        public float maxValue { get => _max; set { _max = value; Set(_value); } }
-        public float value { get => _value; set => Set(value); }
-        public void SetValueWithoutNotify(float input) { _value = Mathf.Clamp(input, _min, _max); }
-
-        void Set(float input) {
-            float v = Mathf.Clamp(input, _min, _max);
-            if (v == _value) return;
-            _value = v;
-            onValueChanged.Invoke(v);
-        }
+        public float minValue { get => _min; set { _min = value; this.value = _value; } }
+        public float maxValue { get => _max; set { _max = value; this.value = _value; } }
+        public float value { get => _value; set => _value = Mathf.Clamp(value, _min, _max); }
     }
 }
 

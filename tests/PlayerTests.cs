@@ -80,9 +80,10 @@ public class PlayerTests : SceneTest
         Host();
         var tex = (Texture2D)Get<MeshRenderer>(SceneTest.Body + "/Avatar").material.mainTexture;
         File.Delete(file);
-        Assert.Equal(new Color(1, 0, 0), tex.GetPixel(0, 1));
-        Assert.Equal(new Color(0, 0, 1), tex.GetPixel(0, 0));
-        Assert.Equal(Color.white, tex.GetPixel(1, 0));
+        var pixels = tex.GetPixels();
+        Assert.Equal(new Color(1, 0, 0), pixels[2]);
+        Assert.Equal(new Color(0, 0, 1), pixels[0]);
+        Assert.Equal(Color.white, pixels[1]);
     }
 
     [Fact]
