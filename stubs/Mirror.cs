@@ -34,7 +34,6 @@ namespace Mirror {
         public bool isServer => NetworkServer.active;
         public bool isClient => NetworkClient.active;
         public NetworkConnectionToClient connectionToClient { get; internal set; }
-        public uint netId { get; internal set; }
     }
 
     public class NetworkBehaviour : MonoBehaviour {
@@ -80,12 +79,9 @@ namespace Mirror {
 
         public static bool AddPlayerForConnection(NetworkConnectionToClient conn, GameObject player) {
             SyncVarTracker.Ensure();
-            if (conn == null || player == null) { Debug.LogError("AddPlayerForConnection: connection or player is null"); return false; }
             var identity = player.GetComponent<NetworkIdentity>();
-            if (identity == null) { Debug.LogError($"AddPlayerForConnection: {player.name} has no NetworkIdentity"); return false; }
             conn.identity = identity;
             identity.connectionToClient = conn;
-            if (identity.netId == 0) identity.netId = SyncVarTracker.nextNetId++;
             identity.isLocalPlayer = conn.connectionId == NetworkConnection.LocalConnectionId && NetworkClient.active;
 
             var fresh = new List<NetworkBehaviour>();
@@ -150,7 +146,6 @@ namespace Mirror {
 
         static readonly Dictionary<Type, Hooked[]> cache = new Dictionary<Type, Hooked[]>();
         static readonly List<Entry> entries = new List<Entry>();
-        internal static uint nextNetId = 1;
 
         static SyncVarTracker() {
             Engine.frameEnd += Tick;
@@ -161,7 +156,6 @@ namespace Mirror {
 
         static void Clear() {
             entries.Clear();
-            nextNetId = 1;
             NetworkManager.singleton = null;
             NetworkServer.active = false;
             NetworkClient.active = false;
