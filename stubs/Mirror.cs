@@ -89,7 +89,7 @@ namespace Mirror {
             foreach (var nb in fresh) { nb.netIdentity = identity; nb.clientStarted = true; SyncVarTracker.Track(nb); }
             foreach (var nb in fresh) {
                 try { nb.OnStartClient(); }
-                catch (Exception e) { SyncVarTracker.Report(e, nb, nameof(nb.OnStartClient)); }
+                catch (Exception e) { Engine.Report(e, nb, nameof(nb.OnStartClient)); }
             }
             return true;
         }
@@ -197,13 +197,9 @@ namespace Mirror {
                     if (same) continue;
                     e.last[i] = now;
                     try { e.hooks[i].hook.Invoke(e.behaviour, new[] { old, now }); }
-                    catch (TargetInvocationException tie) { Report(tie.InnerException ?? tie, e.behaviour, e.hooks[i].hook.Name); }
+                    catch (TargetInvocationException tie) { Engine.Report(tie.InnerException ?? tie, e.behaviour, e.hooks[i].hook.Name); }
                 }
             }
         }
-
-        // Printed as the engine prints an exception from a message.
-        internal static void Report(Exception e, NetworkBehaviour nb, string where) =>
-            Console.WriteLine($"{e.GetType().Name}: {e.Message} (at {nb.GetType().Name}.{where})");
     }
 }
