@@ -29,11 +29,7 @@ namespace Photon.Pun {
         public AppSettings AppSettings = new AppSettings();
     }
 
-    public struct PhotonMessageInfo {
-        public readonly Player Sender;
-        public readonly PhotonView photonView;
-        public PhotonMessageInfo(Player sender, PhotonView view) { Sender = sender; photonView = view; }
-    }
+    public struct PhotonMessageInfo { }
 
     public interface IPunObservable {
         void OnPhotonSerializeView(PhotonStream stream, PhotonMessageInfo info);
@@ -43,7 +39,6 @@ namespace Photon.Pun {
         readonly List<object> data;
         int readIndex;
         public bool IsWriting { get; }
-        public bool IsReading => !IsWriting;
         public PhotonStream(bool write, object[] incomingData) {
             IsWriting = write;
             data = incomingData == null ? new List<object>() : new List<object>(incomingData);
@@ -54,7 +49,6 @@ namespace Photon.Pun {
     }
 
     public class PhotonView : MonoBehaviour {
-        public int ViewID;
         public bool IsMine { get; internal set; }
     }
 
@@ -84,7 +78,6 @@ namespace Photon.Pun {
         public static Room CurrentRoom { get; private set; }
 
         static List<Action> queue = new List<Action>();
-        static int lastViewId;
         static readonly List<string> createdRooms = new List<string>();
 
         static PhotonNetwork() {
@@ -92,7 +85,7 @@ namespace Photon.Pun {
             Engine.reset += () => {
                 PhotonServerSettings = new ServerSettings();
                 IsConnected = IsMasterClient = false; CurrentRoom = null;
-                queue.Clear(); lastViewId = 0;
+                queue.Clear();
             };
             AppDomain.CurrentDomain.ProcessExit += (s, e) => createdRooms.ForEach(File.Delete);
         }
@@ -154,10 +147,7 @@ namespace Photon.Pun {
 
         public static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, byte group = 0) {
             GameObject go = UnityEngine.Object.Instantiate(Resources.Load<GameObject>(prefabName), position, rotation);
-            foreach (PhotonView view in go.GetComponentsInChildren<PhotonView>(true)) {
-                view.IsMine = true;
-                view.ViewID = 1000 + ++lastViewId;
-            }
+            foreach (PhotonView view in go.GetComponentsInChildren<PhotonView>(true)) view.IsMine = true;
             return go;
         }
 
@@ -168,7 +158,7 @@ namespace Photon.Pun {
             foreach (PhotonView view in UnityEngine.Object.FindObjectsOfType<PhotonView>()) {
                 if (!view.IsMine) continue;
                 foreach (MonoBehaviour mb in view.GetComponents<MonoBehaviour>())
-                    if (mb is IPunObservable observable && mb.started) observable.OnPhotonSerializeView(new PhotonStream(true, null), new PhotonMessageInfo(null, view));
+                    if (mb is IPunObservable observable && mb.started) observable.OnPhotonSerializeView(new PhotonStream(true, null), default);
             }
         }
     }
