@@ -1,7 +1,9 @@
-// Stand-in for Mirror: networking in one process, in host mode (no weaving: commands and RPCs run at once; SyncVar hooks fire after each frame).
+// Stand-in for Mirror: networking in one process, in host mode (no weaving: commands and RPCs run at once, a command only on an object the local client owns; SyncVar hooks fire after each frame).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
+using HarmonyLib;
 using UnityEngine;
 
 namespace Mirror {
@@ -116,6 +118,7 @@ namespace Mirror {
         public void StartHost() {
             if (isNetworkActive) { Debug.LogWarning("Server or Client already started."); return; }
             SyncVarTracker.Ensure();
+            CommandAuthority.Patch();
             NetworkServer.active = true;
             NetworkClient.active = true;
             NetworkClient.isConnected = true;
@@ -126,6 +129,7 @@ namespace Mirror {
         public void StartClient() {
             if (isNetworkActive) { Debug.LogWarning("Client already started."); return; }
             SyncVarTracker.Ensure();
+            CommandAuthority.Patch();
             NetworkClient.active = true;
             NetworkClient.isConnected = true;
             OnServerAddPlayer(new NetworkConnectionToClient(NetworkConnection.LocalConnectionId));
@@ -136,6 +140,30 @@ namespace Mirror {
             GameObject player = Instantiate(playerPrefab);
             player.name = $"{playerPrefab.name} [connId={conn.connectionId}]";
             NetworkServer.AddPlayerForConnection(conn, player);
+        }
+    }
+
+    // Without weaving, each [Command] that requires authority gets a prefix: a call on an object the local client doesn't own is dropped.
+    internal static class CommandAuthority {
+        static bool patched;
+
+        internal static void Patch() {
+            if (patched) return;
+            patched = true;
+            var harmony = new Harmony("Mirror.CommandAuthority");
+            var prefix = new HarmonyMethod(typeof(CommandAuthority).GetMethod(nameof(Prefix), BindingFlags.Static | BindingFlags.NonPublic));
+            string mirror = typeof(NetworkBehaviour).Assembly.GetName().Name;
+            const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies().Where(a => a.GetReferencedAssemblies().Any(r => r.Name == mirror)))
+                foreach (var type in assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(NetworkBehaviour))))
+                    foreach (var method in type.GetMethods(flags))
+                        if (method.GetCustomAttribute<CommandAttribute>()?.requiresAuthority == true) harmony.Patch(method, prefix);
+        }
+
+        static bool Prefix(NetworkBehaviour __instance, MethodBase __originalMethod) {
+            if (__instance.isLocalPlayer) return true;
+            Debug.LogWarning($"Command {__originalMethod.DeclaringType.Name}.{__originalMethod.Name} called on {__instance.transform.root.name} without authority; dropped.");
+            return false;
         }
     }
 

@@ -20,8 +20,7 @@ public class TagTests : SceneTest
         for (; n < 60 && !Tagged(0) && !Tagged(1); n++) Do("frames 1");
         Assert.InRange(n, 50, 52);
         var infected = new[] { 0, 1 }.Where(Tagged).ToList();
-        Assert.NotEmpty(infected);
-        Assert.All(infected, id => Assert.Equal("Infected", Mat(id)));
+        Assert.Equal("Infected", Mat(Assert.Single(infected)));
         bool local = Tagged(0);
         Do("frames 1");
         Assert.Equal(local, Find("InfectedText").activeSelf);
