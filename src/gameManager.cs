@@ -89,7 +89,7 @@ public class gameManager : MonoBehaviourPunCallbacks
     {
         // Creating a room also needs the create field; if it is empty, CreateRoom only logs an
         // error.
-        if (returnCode == 32751) {
+        if (returnCode == 32760) {
             Debug.LogWarning("⚠️ No available rooms. Creating a room...");
 
             CreateRoom();
@@ -98,6 +98,11 @@ public class gameManager : MonoBehaviourPunCallbacks
         }
     }
     
+    public override void OnJoinRandomFailed(short returnCode, string message)
+    {
+        OnJoinRoomFailed(returnCode, message);
+    }
+
     public override void OnCreateRoomFailed(short returnCode, string message) {
         Debug.LogError("❌ Failed to create room: " + message);
     }

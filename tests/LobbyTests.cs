@@ -77,6 +77,19 @@ public class LobbyTests : SceneTest
     }
 
     [Fact]
+    public void JoinRandomWithNoRoomOpenCreatesTheNamedRoom()
+    {
+        Environment.SetEnvironmentVariable("PHOTON_ROOMS_DIR", Path.Combine(Environment.GetEnvironmentVariable("PHOTON_ROOMS_DIR"), room));
+        Do("frames 3\nclick JoinRandomButton\nframes 1");
+        Assert.Contains("No available rooms. Creating a room...", log.ToString());
+        Assert.Contains("Room name cannot be empty!", log.ToString());
+        Assert.Null(PhotonNetwork.CurrentRoom);
+        Do($"type RoomCreateInput {room}\nclick JoinRandomButton\nframes 2");
+        Assert.Equal(room, PhotonNetwork.CurrentRoom.Name);
+        Assert.Contains("Joined Room: " + room, log.ToString());
+    }
+
+    [Fact]
     public void RoomErrorsAreLogged()
     {
         Do("click CreateRoomButton\nclick JoinRoomButton\nframes 3\nclick CreateRoomButton\ntype RoomJoinInput nowhere\nclick JoinRoomButton\nframes 1");
