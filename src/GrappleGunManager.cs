@@ -54,11 +54,15 @@ public class GrappleGunManager : MonoBehaviourPunCallbacks, IPunObservable
         }
         else
         {
-            // On receiving peers grappleGunInstance is set only by InstantiateGrappleGun, which
-            // runs there only from the room-join callback, so this read needs that instance to
-            // exist.
-            grappleGunInstance.transform.position = (Vector3)stream.ReceiveNext();
-            grappleGunInstance.transform.rotation = (Quaternion)stream.ReceiveNext();
+            // Only the owner creates grappleGunInstance; peers read the pose and apply it where
+            // they hold an instance.
+            Vector3 position = (Vector3)stream.ReceiveNext();
+            Quaternion rotation = (Quaternion)stream.ReceiveNext();
+            if (grappleGunInstance != null)
+            {
+                grappleGunInstance.transform.position = position;
+                grappleGunInstance.transform.rotation = rotation;
+            }
         }
     }
 

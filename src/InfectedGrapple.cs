@@ -325,7 +325,11 @@ public class InfectedGrapple : NetworkBehaviour
             lr.SetPosition(0, grapplePointPosition);
             lr.SetPosition(1, grapplePoint);
 
-            CmdSyncGrapplePoint(grapplePoint, grapplePointPosition); // Sync across server and clients
+            // Only the owner sends its rope endpoints; this RPC runs on every client.
+            if (isLocalPlayer)
+            {
+                CmdSyncGrapplePoint(grapplePoint, grapplePointPosition); // Sync across server and clients
+            }
 
             // Apply the force
             float forceMagnitude = Mathf.Clamp(Vector3.Distance(targetPosition, grapplePointPosition) * 2.5f, 0, 100);
@@ -355,6 +359,9 @@ public class InfectedGrapple : NetworkBehaviour
             this.playerPosition = playerPosition;
             isGrappling = true;
             lr.enabled = true;
+            lr.positionCount = 2;
+            lr.SetPosition(0, playerPosition);
+            lr.SetPosition(1, grapplePoint);
         }
     }
 

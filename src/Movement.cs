@@ -324,7 +324,7 @@ public class movement : NetworkBehaviour
                 targetRotation = Quaternion.Euler(rotationY, rotationX, -tiltAngle);
                 playerCamera.transform.rotation = Quaternion.Slerp(playerCamera.transform.rotation, targetRotation, Time.deltaTime * smoothSpeed);
             }
-            slidingSound.Play();
+            if (!slidingSound.isPlaying) slidingSound.Play();
         }
         
         // Arm rotation while grappling
@@ -396,6 +396,10 @@ public class movement : NetworkBehaviour
             {
                 state = MovementState.wallRunning;
                 moveSpeed = wallRunSpeed;
+            }
+            else if (!Sprinting)
+            {
+                moveSpeed = 10;
             }
             
             // Player Slide
@@ -488,8 +492,8 @@ public class movement : NetworkBehaviour
                 }
             }
 
-            // Sliding sound
-            if (Sliding || rampSliding)
+            // Sliding sound, also along a wall
+            if (Sliding || rampSliding || wallRunning || wr.exitingWall)
             {
                 if (!slidingSound.isPlaying)
                 {

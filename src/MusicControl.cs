@@ -12,11 +12,12 @@ public class MusicControl : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        // The music source is taken from the local player once it exists; until then the colour
-        // setting's local player reference must be set.
+        // The music source is taken from the local player once the colour setting has found it;
+        // until then there is nothing to control.
         if (musicSource == null)
         {
             localPlayer = colorSetting.localPlayer;
+            if (localPlayer == null) return;
             movement player = localPlayer.GetComponent<movement>();
             musicSource = player.music;
             

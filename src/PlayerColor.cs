@@ -26,7 +26,7 @@ public class PlayerColor : NetworkBehaviour
         if (!isLocalPlayer) return;
         
         highlightMaterial.color = playerColor;
-        CmdSyncHightlightMaterialColor();
+        CmdSyncHightlightMaterialColor(playerColor.r, playerColor.g, playerColor.b);
     }
 
     [Command]
@@ -65,14 +65,13 @@ public class PlayerColor : NetworkBehaviour
     }
 
     [Command]
-    public void CmdSyncHightlightMaterialColor()
+    public void CmdSyncHightlightMaterialColor(float r, float g, float b)
     {
         if (tagged.tagged)
         {
             return; // Exit the method if the player is tagged
         }
-        // This reads the server's copy of the highlight material, not the values the client sent.
-        RpcSyncHightlightMaterialColor(highlightMaterial.color.r, highlightMaterial.color.g, highlightMaterial.color.b);
+        RpcSyncHightlightMaterialColor(r, g, b);
     }
 
     [ClientRpc]

@@ -115,7 +115,7 @@ public class Tag : NetworkBehaviour
         }
         if (!isServer) return;
         CheckForInfected();
-        if (infectedCount == 0 && gameRunning && infectedCount != 0 && !isEndGameRunning)
+        if (infectedCount == 0 && gameRunning && !isEndGameRunning)
         {
             if (!isServer) return;
             EndGame();
@@ -172,10 +172,17 @@ public class Tag : NetworkBehaviour
         gameRunning = true;
         infectedCount = 1;
 
+        // Every player's Tag runs this on the server; only the first of them picks the infected.
+        if (players.Any(p => p.tagged))
+        {
+            gameStarting = false;
+            return;
+        }
+
         System.Random rng = new System.Random();
         List<ObjectStatus> shuffledPlayers = players.OrderBy(p => rng.Next()).ToList();
 
-        List<ObjectStatus> validPlayers = shuffledPlayers.Where(p => (shuffledPlayers.IndexOf(p) != lastInfectedIndex)).ToList();
+        List<ObjectStatus> validPlayers = shuffledPlayers.Where(p => (System.Array.IndexOf(players, p) != lastInfectedIndex)).ToList();
 
         if (validPlayers.Count == 0)
         {
@@ -185,7 +192,7 @@ public class Tag : NetworkBehaviour
 
         int infectedIndex = UnityEngine.Random.Range(0, validPlayers.Count);
         ObjectStatus selectedPlayer = validPlayers[infectedIndex];
-        lastInfectedIndex = shuffledPlayers.IndexOf(selectedPlayer);
+        lastInfectedIndex = System.Array.IndexOf(players, selectedPlayer);
 
         Debug.Log("Selected infected player: " + selectedPlayer.gameObject.name);
         updateInitialInfected(selectedPlayer.GetComponent<NetworkIdentity>());
@@ -292,7 +299,6 @@ public class Tag : NetworkBehaviour
         }
     }
 
-    [Command]
     void CheckForInfected()
     {
         bool allTagged = FindObjectsOfType<ObjectStatus>().All(objectStatus => objectStatus.tagged);
@@ -316,7 +322,6 @@ public class Tag : NetworkBehaviour
         }
     }
 
-    [Command]
     void updateInitialInfected(NetworkIdentity infectedPlayer)
     {
         ObjectStatus playerStatus = infectedPlayer.GetComponent<ObjectStatus>();
@@ -333,7 +338,7 @@ public class Tag : NetworkBehaviour
     {
         if (up)
         {
-            players.Add(player);
+            if (!players.Contains(player)) players.Add(player);
         }
         else
         {
@@ -412,7 +417,6 @@ public class Tag : NetworkBehaviour
         UpdatePlayerCountRPC(players.ToArray());
         infectedPlayers.Clear();
         infectedCount = 0;
-        lastInfectedIndex = -1;
 
         ObjectStatus[] objectStatus = FindObjectsOfType<ObjectStatus>();
         bool allTagged = objectStatus.All(objectStatus => objectStatus.tagged);

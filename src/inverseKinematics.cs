@@ -39,8 +39,8 @@ public class inverseKinematics : NetworkBehaviour
             return;
         }
         
-        // The Y component is built from the target's X angle plus 90 degrees, not its Y angle.
-        Quaternion offset = Quaternion.Euler(rightHandTarget.rotation.eulerAngles.x, rightHandTarget.rotation.eulerAngles.x + 90, rightHandTarget.rotation.eulerAngles.z);
+        // The grip is the offset field turned a further 90 degrees about Y.
+        Quaternion offset = Quaternion.Euler(this.offset.x, this.offset.y + 90, this.offset.z);
 
         rightHandTarget.rotation = rightHandBone.rotation * offset ;
     }

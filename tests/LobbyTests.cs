@@ -114,5 +114,8 @@ public class LobbyTests : SceneTest
         var stream = new PhotonStream(true, null);
         Get<GrappleGunManager>("playerPrefab(Clone)").OnPhotonSerializeView(stream, default);
         Assert.Equal(new object[] { gun.position, gun.rotation }, stream.ToArray());
+        var remote = GameObject.Instantiate(Resources.Load<GameObject>("playerPrefab"));
+        Do("frames 1");
+        remote.GetComponent<GrappleGunManager>().OnPhotonSerializeView(new PhotonStream(false, stream.ToArray()), default);
     }
 }

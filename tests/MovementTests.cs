@@ -108,6 +108,10 @@ public class MovementTests : SceneTest
         Do("frames 80");
         Assert.Equal(0f, camera.transform.rotation.eulerAngles.z, 2);
         Assert.Equal(60f, camera.fieldOfView, 1);
+        float z = rb.position.z;
+        rb.linearVelocity = Vector3.zero;
+        Do("press W\nframes 50");
+        Assert.InRange(rb.position.z - z, 9.8f, 10.2f);
     }
 
     [Fact]

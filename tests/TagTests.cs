@@ -21,6 +21,7 @@ public class TagTests : SceneTest
         Assert.InRange(n, 50, 52);
         var infected = new[] { 0, 1 }.Where(Tagged).ToList();
         Assert.Equal("Infected", Mat(Assert.Single(infected)));
+        Assert.DoesNotContain("Command Tag.", log.ToString());
         bool local = Tagged(0);
         Do("frames 1");
         Assert.Equal(local, Find("InfectedText").activeSelf);

@@ -52,6 +52,12 @@ public class ViewTests : SceneTest
         Do($"put {Body}/Camera/FastParticles 9 9 9\nframes 1");
         Assert.Equal(new Vector3(0, 0, 3), Find(Body + "/Camera/FastParticles").transform.localPosition);
         Do($"put {remote}/Body/RightArm/RightForeArm/RightHand 5 6 7\nframes 1");
-        Assert.Equal(new Vector3(5, 6, 7), Find(remote + "/Body/RightArm/RightForeArm/RightHand/RightHandTarget").transform.position);
+        var target = Find(remote + "/Body/RightArm/RightForeArm/RightHand/RightHandTarget").transform;
+        Assert.Equal(new Vector3(5, 6, 7), target.position);
+        target.parent.rotation = Quaternion.Euler(30, 0, 0);
+        Do("frames 1");
+        var grip = target.rotation;
+        Do("frames 1");
+        Assert.Equal(grip, target.rotation);
     }
 }
