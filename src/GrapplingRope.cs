@@ -108,7 +108,7 @@ public class GrapplingRope : NetworkBehaviour
         for (int i = 0; i < quality + 1; i++){
             // Quality must be above zero; with quality 20 the points run from delta 0 to 1 in
             // steps of 0.05.
-            float delta = (float)i / ((float)quality);
+            float delta = (float)i / quality;
             // Wave size follows the spring value and affectCurve, so the rope straightens once the
             // spring settles.
             Vector3 offset = up * waveHeight * Mathf.Sin(delta * waveCount * Mathf.PI) * spring.Value * affectCurve.Evaluate(delta);
@@ -143,7 +143,7 @@ public class GrapplingRope : NetworkBehaviour
         currentGrapplePosition = Vector3.Lerp(currentGrapplePosition, grapplePoint, Time.deltaTime * 12f);
         
         for (int i = 0; i < quality + 1; i++){
-            float delta = (float)i / ((float)quality);
+            float delta = (float)i / quality;
             Vector3 offset = up * waveHeight * Mathf.Sin(delta * waveCount * Mathf.PI) * spring.Value * affectCurve.Evaluate(delta);
             
             lineRenderer.SetPosition(i, Vector3.Lerp(gunTipPosition, currentGrapplePosition, delta) + offset);

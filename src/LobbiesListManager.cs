@@ -65,7 +65,7 @@ public class LobbiesListManager : MonoBehaviour
             if (lobbyIds[i].m_SteamID == result.m_ulSteamIDLobby){
                 GameObject createdItem = Instantiate(lobbyDataItemPrefab);
 
-                createdItem.GetComponent<LobbyDataEntry>().lobbyId = (CSteamID)lobbyIds[i].m_SteamID;
+                createdItem.GetComponent<LobbyDataEntry>().lobbyId = lobbyIds[i];
 
                 createdItem.GetComponent<LobbyDataEntry>().lobbyName = SteamMatchmaking.GetLobbyData(lobbyIds[i], "name");
 

@@ -13,7 +13,7 @@ public class LobbyDataEntry : MonoBehaviour
     public void SetLobbyData(){
         // Lobbies with no name set show a placeholder in place of blank text.
         if (lobbyName == ""){
-            lobbyName = lobbyName = "Unnamed Lobby";
+            lobbyName = "Unnamed Lobby";
         }
 
         LobbyNameText.text = lobbyName;
