@@ -89,7 +89,7 @@ public class gameManager : MonoBehaviourPunCallbacks
     {
         // Creating a room also needs the create field; if it is empty, CreateRoom only logs an
         // error.
-        if (returnCode == 32760) {
+        if (returnCode == ErrorCode.NoRandomMatchFound) {
             Debug.LogWarning("⚠️ No available rooms. Creating a room...");
 
             CreateRoom();

@@ -22,6 +22,10 @@ namespace Photon.Realtime {
     public class AppSettings {
         public string FixedRegion;
     }
+
+    public static class ErrorCode {
+        public const short NoRandomMatchFound = 32760;
+    }
 }
 
 namespace Photon.Pun {
@@ -134,7 +138,7 @@ namespace Photon.Pun {
         public static bool JoinRandomRoom() {
             string file = Directory.GetFiles(RoomFile(null)).OrderBy(f => f, StringComparer.Ordinal).FirstOrDefault();
             if (file != null) Enter(Path.GetFileName(file), false);
-            else Dispatch(t => t.OnJoinRandomFailed(32760, "No match found"));
+            else Dispatch(t => t.OnJoinRandomFailed(ErrorCode.NoRandomMatchFound, "No match found"));
             return true;
         }
 
